@@ -1,0 +1,201 @@
+// Stand-in for Yandex MapKit for iOS (YandexMapKit, YandexRuntime), a native map renderer that
+// can't be had here. It draws nothing: YMKMap keeps the map's state (camera, placemarks, listeners,
+// user location layer), moves its camera over Web Mercator, and lets the host play the user's taps.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CoreGraphics;
+using UIKit;
+using YandexRuntime;
+
+namespace YandexRuntime
+{
+    public class YRTViewProvider
+    {
+        public YRTViewProvider (UIView view, bool cacheable)
+        {
+            View = view;
+        }
+
+        public UIView View { get; }
+    }
+}
+
+namespace YandexMapKit
+{
+    public record YMKPoint (double Latitude, double Longitude)
+    {
+        public static YMKPoint PointWithLatitude (double latitude, double longitude) => new YMKPoint (latitude, longitude);
+    }
+
+    public record YMKBoundingBox (YMKPoint SouthWest, YMKPoint NorthEast)
+    {
+        public static YMKBoundingBox BoundingBoxWithSouthWest (YMKPoint southWest, YMKPoint northEast) => new YMKBoundingBox (southWest, northEast);
+    }
+
+    public record YMKCameraPosition (YMKPoint Target, float Zoom, float Azimuth, float Tilt)
+    {
+        public static YMKCameraPosition CameraPositionWithTarget (YMKPoint target, float zoom, float azimuth, float tilt) =>
+            new YMKCameraPosition (target, zoom, azimuth, tilt);
+    }
+
+    public enum YMKAnimationType
+    {
+        Smooth
+    }
+
+    // Nothing is drawn, so a move takes no time whatever its animation.
+    public class YMKAnimation
+    {
+        public static YMKAnimation AnimationWithType (YMKAnimationType type, float duration) => new YMKAnimation ();
+    }
+
+    public enum YMKCameraUpdateSource
+    {
+        Gestures,
+        Application
+    }
+
+    public record YMKVisibleRegion (YMKPoint TopLeft, YMKPoint TopRight, YMKPoint BottomLeft, YMKPoint BottomRight);
+
+    public record YMKGeoObjectTapEvent (object GeoObject);
+
+    public abstract class YMKMapCameraListener
+    {
+        public abstract void CameraPosition (YMKMap map, YMKCameraPosition cameraPosition, YMKCameraUpdateSource cameraUpdateSource, bool finished);
+    }
+
+    public abstract class YMKMapInputListener
+    {
+        public abstract void OnMapTapWithMap (YMKMap map, YMKPoint point);
+        public abstract void OnMapLongTapWithMap (YMKMap map, YMKPoint point);
+    }
+
+    public abstract class YMKLayersGeoObjectTapListener
+    {
+        public abstract bool OnObjectTapWithEvent (YMKGeoObjectTapEvent @event);
+    }
+
+    public class YMKPlacemarkMapObject : Foundation.NSObject
+    {
+        public YMKPoint Geometry { get; set; }
+        public UIView View { get; init; }
+    }
+
+    public class YMKMapObjectCollection
+    {
+        readonly List<YMKPlacemarkMapObject> _placemarks = new List<YMKPlacemarkMapObject> ();
+
+        public IReadOnlyList<YMKPlacemarkMapObject> Placemarks => _placemarks;
+
+        public YMKPlacemarkMapObject AddPlacemarkWithPoint (YMKPoint point, YRTViewProvider view)
+        {
+            var placemark = new YMKPlacemarkMapObject { Geometry = point, View = view.View };
+            _placemarks.Add (placemark);
+            return placemark;
+        }
+
+        public void RemoveWithMapObject (YMKPlacemarkMapObject mapObject) => _placemarks.Remove (mapObject);
+    }
+
+    public class YMKUserLocationLayer
+    {
+        public bool Enabled { get; set; }
+    }
+
+    public class YMKMapWindow (YMKMap map)
+    {
+        public YMKMap Map { get; } = map;
+    }
+
+    public class YMKMapView : UIView
+    {
+        public YMKMapView (CGRect frame) : base (frame)
+        {
+            MapWindow = new YMKMapWindow (new YMKMap (this));
+        }
+
+        public YMKMapWindow MapWindow { get; }
+    }
+
+    public class YMKMap (UIView view)
+    {
+        // The camera, input and tap listeners, in the order they were added.
+        readonly List<object> _listeners = new List<object> ();
+
+        public YMKCameraPosition CameraPosition { get; private set; } = new YMKCameraPosition (new YMKPoint (0, 0), 0, 0, 0);
+        public float MaxZoom => 21;
+        public YMKMapObjectCollection MapObjects { get; } = new YMKMapObjectCollection ();
+        public YMKUserLocationLayer UserLocationLayer { get; } = new YMKUserLocationLayer ();
+
+        public void AddCameraListenerWithCameraListener (YMKMapCameraListener listener) => _listeners.Add (listener);
+        public void RemoveCameraListenerWithCameraListener (YMKMapCameraListener listener) => _listeners.Remove (listener);
+        public void AddInputListenerWithInputListener (YMKMapInputListener listener) => _listeners.Add (listener);
+        public void RemoveInputListenerWithInputListener (YMKMapInputListener listener) => _listeners.Remove (listener);
+        public void AddTapListenerWithTapListener (YMKLayersGeoObjectTapListener listener) => _listeners.Add (listener);
+        public void RemoveTapListenerWithTapListener (YMKLayersGeoObjectTapListener listener) => _listeners.Remove (listener);
+
+        T[] Listeners<T> () => _listeners.OfType<T> ().ToArray ();
+
+        public void MoveWithCameraPosition (YMKCameraPosition position) => MoveWithCameraPosition (position, null, null);
+
+        // The camera is where it is sent at once, so each move ends (finished) as it starts.
+        public void MoveWithCameraPosition (YMKCameraPosition position, YMKAnimation animation, Action<bool> callback)
+        {
+            CameraPosition = position;
+            foreach (var listener in Listeners<YMKMapCameraListener> ()) {
+                listener.CameraPosition (this, position, YMKCameraUpdateSource.Application, true);
+            }
+            callback?.Invoke (true);
+        }
+
+        // Web Mercator in fractions of the world (x east, y south); at zoom z the world is 2^(9 + z)
+        // points wide, the scale of the module's own Mercator pixel space.
+        static double X (double longitude) => (longitude + 180) / 360;
+
+        static double Y (double latitude) => 0.5 - Math.Log (Math.Tan (Math.PI / 4 + latitude * Math.PI / 360)) / (2 * Math.PI);
+
+        static YMKPoint Point (double y, double x) => new YMKPoint (Math.Atan (Math.Sinh (Math.PI * (1 - 2 * y))) * 180 / Math.PI, x * 360 - 180);
+
+        // Centres the box, its corners in either order, at the largest zoom at which it fits the view.
+        public YMKCameraPosition CameraPositionWithBoundingBox (YMKBoundingBox box)
+        {
+            double x1 = X (box.SouthWest.Longitude), x2 = X (box.NorthEast.Longitude);
+            double y1 = Y (box.SouthWest.Latitude), y2 = Y (box.NorthEast.Latitude);
+            var fit = Math.Min (view.Bounds.Width / Math.Abs (x2 - x1), view.Bounds.Height / Math.Abs (y2 - y1));
+            var zoom = Math.Min (Math.Log2 (fit) - 9, MaxZoom);
+            return new YMKCameraPosition (Point ((y1 + y2) / 2, (x1 + x2) / 2), (float)zoom, 0, 0);
+        }
+
+        // The view's rectangle around the camera target at the camera zoom.
+        public YMKVisibleRegion VisibleRegion {
+            get {
+                var world = Math.Pow (2, 9 + CameraPosition.Zoom);
+                double x = X (CameraPosition.Target.Longitude), y = Y (CameraPosition.Target.Latitude);
+                double west = x - view.Bounds.Width / world / 2, east = x + view.Bounds.Width / world / 2;
+                double north = y - view.Bounds.Height / world / 2, south = y + view.Bounds.Height / world / 2;
+                return new YMKVisibleRegion (Point (north, west), Point (north, east), Point (south, west), Point (south, east));
+            }
+        }
+
+        // The user's part, played by the host: a tap, a long tap, a tap on an object (handled or not).
+        public void Tap (YMKPoint point)
+        {
+            foreach (var listener in Listeners<YMKMapInputListener> ()) {
+                listener.OnMapTapWithMap (this, point);
+            }
+        }
+
+        public void LongTap (YMKPoint point)
+        {
+            foreach (var listener in Listeners<YMKMapInputListener> ()) {
+                listener.OnMapLongTapWithMap (this, point);
+            }
+        }
+
+        public bool TapObject (object geoObject)
+        {
+            return Listeners<YMKLayersGeoObjectTapListener> ().Any (listener => listener.OnObjectTapWithEvent (new YMKGeoObjectTapEvent (geoObject)));
+        }
+    }
+}
