@@ -9,7 +9,7 @@ namespace SolmeTix.Bind
 {
     public abstract class BindingController
     {
-        readonly List<Action> _unsubscribes = new List<Action> ();
+        Action _unsubscribe;
 
         public bool IsBinded { get; private set; }
 
@@ -31,10 +31,8 @@ namespace SolmeTix.Bind
 
         protected virtual void Unbind ()
         {
-            foreach (var unsubscribe in _unsubscribes) {
-                unsubscribe ();
-            }
-            _unsubscribes.Clear ();
+            _unsubscribe?.Invoke ();
+            _unsubscribe = null;
         }
 
         protected void SubscribeOnPropertyChanged (object frame, string propertyName, Action action)
@@ -46,7 +44,7 @@ namespace SolmeTix.Bind
                 }
             };
             source.PropertyChanged += handler;
-            _unsubscribes.Add (() => source.PropertyChanged -= handler);
+            _unsubscribe += () => source.PropertyChanged -= handler;
         }
     }
 

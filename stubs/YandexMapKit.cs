@@ -52,7 +52,6 @@ namespace YandexMapKit
 
     public enum YMKCameraUpdateSource
     {
-        Gestures,
         Application
     }
 
@@ -143,9 +142,7 @@ namespace YandexMapKit
         public void MoveWithCameraPosition (YMKCameraPosition position, YMKAnimation animation, Action<bool> callback)
         {
             CameraPosition = position;
-            foreach (var listener in Listeners<YMKMapCameraListener> ()) {
-                listener.CameraPosition (this, position, YMKCameraUpdateSource.Application, true);
-            }
+            Array.ForEach (Listeners<YMKMapCameraListener> (), listener => listener.CameraPosition (this, position, YMKCameraUpdateSource.Application, true));
             callback?.Invoke (true);
         }
 
@@ -179,23 +176,11 @@ namespace YandexMapKit
         }
 
         // The user's part, played by the host: a tap, a long tap, a tap on an object (handled or not).
-        public void Tap (YMKPoint point)
-        {
-            foreach (var listener in Listeners<YMKMapInputListener> ()) {
-                listener.OnMapTapWithMap (this, point);
-            }
-        }
+        public void Tap (YMKPoint point) => Array.ForEach (Listeners<YMKMapInputListener> (), listener => listener.OnMapTapWithMap (this, point));
 
-        public void LongTap (YMKPoint point)
-        {
-            foreach (var listener in Listeners<YMKMapInputListener> ()) {
-                listener.OnMapLongTapWithMap (this, point);
-            }
-        }
+        public void LongTap (YMKPoint point) => Array.ForEach (Listeners<YMKMapInputListener> (), listener => listener.OnMapLongTapWithMap (this, point));
 
-        public bool TapObject (object geoObject)
-        {
-            return Listeners<YMKLayersGeoObjectTapListener> ().Any (listener => listener.OnObjectTapWithEvent (new YMKGeoObjectTapEvent (geoObject)));
-        }
+        public bool TapObject (object geoObject) =>
+            Listeners<YMKLayersGeoObjectTapListener> ().Any (listener => listener.OnObjectTapWithEvent (new YMKGeoObjectTapEvent (geoObject)));
     }
 }
