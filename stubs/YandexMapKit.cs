@@ -169,9 +169,9 @@ namespace YandexMapKit
             get {
                 var world = Math.Pow (2, 9 + CameraPosition.Zoom);
                 double x = X (CameraPosition.Target.Longitude), y = Y (CameraPosition.Target.Latitude);
-                double west = x - view.Bounds.Width / world / 2, east = x + view.Bounds.Width / world / 2;
-                double north = y - view.Bounds.Height / world / 2, south = y + view.Bounds.Height / world / 2;
-                return new YMKVisibleRegion (Point (north, west), Point (north, east), Point (south, west), Point (south, east));
+                double halfWidth = view.Bounds.Width / world / 2, halfHeight = view.Bounds.Height / world / 2;
+                return new YMKVisibleRegion (Point (y - halfHeight, x - halfWidth), Point (y - halfHeight, x + halfWidth),
+                    Point (y + halfHeight, x - halfWidth), Point (y + halfHeight, x + halfWidth));
             }
         }
 
