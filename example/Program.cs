@@ -44,7 +44,7 @@ Show ("tap");
 map.LongTap (YMKPoint.PointWithLatitude (59.9350, 30.3100));
 Show ("long tap");
 
-Console.WriteLine ($"  handled: {map.TapObject (map.MapObjects.Placemarks [0])}");
+Console.WriteLine ($"  handled: {map.MapObjects.Tap (map.MapObjects.Placemarks [0], map.MapObjects.Placemarks [0].Geometry)}");
 Show ("tap on a pin's placemark");
 
 ((MapPinFrame)pins [0]).Location = new Location (59.9343, 30.3351);

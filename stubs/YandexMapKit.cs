@@ -57,8 +57,6 @@ namespace YandexMapKit
 
     public record YMKVisibleRegion (YMKPoint TopLeft, YMKPoint TopRight, YMKPoint BottomLeft, YMKPoint BottomRight);
 
-    public record YMKGeoObjectTapEvent (object GeoObject);
-
     public abstract class YMKMapCameraListener
     {
         public abstract void CameraPosition (YMKMap map, YMKCameraPosition cameraPosition, YMKCameraUpdateSource cameraUpdateSource, bool finished);
@@ -70,12 +68,16 @@ namespace YandexMapKit
         public abstract void OnMapLongTapWithMap (YMKMap map, YMKPoint point);
     }
 
-    public abstract class YMKLayersGeoObjectTapListener
+    public abstract class YMKMapObjectTapListener
     {
-        public abstract bool OnObjectTapWithEvent (YMKGeoObjectTapEvent @event);
+        public abstract bool OnMapObjectTapWithMapObject (YMKMapObject mapObject, YMKPoint point);
     }
 
-    public class YMKPlacemarkMapObject : Foundation.NSObject
+    public class YMKMapObject : Foundation.NSObject
+    {
+    }
+
+    public class YMKPlacemarkMapObject : YMKMapObject
     {
         public YMKPoint Geometry { get; set; }
         public UIView View { get; init; }
@@ -84,6 +86,7 @@ namespace YandexMapKit
     public class YMKMapObjectCollection
     {
         readonly List<YMKPlacemarkMapObject> _placemarks = new List<YMKPlacemarkMapObject> ();
+        readonly List<YMKMapObjectTapListener> _tapListeners = new List<YMKMapObjectTapListener> ();
 
         public IReadOnlyList<YMKPlacemarkMapObject> Placemarks => _placemarks;
 
@@ -95,6 +98,14 @@ namespace YandexMapKit
         }
 
         public void RemoveWithMapObject (YMKPlacemarkMapObject mapObject) => _placemarks.Remove (mapObject);
+
+        public void AddTapListenerWithTapListener (YMKMapObjectTapListener listener) => _tapListeners.Add (listener);
+
+        public void RemoveTapListenerWithTapListener (YMKMapObjectTapListener listener) => _tapListeners.Remove (listener);
+
+        // The user's tap on one of the collection's objects, played by the host: handled or not.
+        public bool Tap (YMKMapObject mapObject, YMKPoint point) =>
+            _tapListeners.ToArray ().Any (listener => listener.OnMapObjectTapWithMapObject (mapObject, point));
     }
 
     public class YMKUserLocationLayer
@@ -119,7 +130,7 @@ namespace YandexMapKit
 
     public class YMKMap (UIView view)
     {
-        // The camera, input and tap listeners, in the order they were added.
+        // The camera and input listeners, in the order they were added.
         readonly List<object> _listeners = new List<object> ();
 
         public YMKCameraPosition CameraPosition { get; private set; } = new YMKCameraPosition (new YMKPoint (0, 0), 0, 0, 0);
@@ -131,8 +142,6 @@ namespace YandexMapKit
         public void RemoveCameraListenerWithCameraListener (YMKMapCameraListener listener) => _listeners.Remove (listener);
         public void AddInputListenerWithInputListener (YMKMapInputListener listener) => _listeners.Add (listener);
         public void RemoveInputListenerWithInputListener (YMKMapInputListener listener) => _listeners.Remove (listener);
-        public void AddTapListenerWithTapListener (YMKLayersGeoObjectTapListener listener) => _listeners.Add (listener);
-        public void RemoveTapListenerWithTapListener (YMKLayersGeoObjectTapListener listener) => _listeners.Remove (listener);
 
         T[] Listeners<T> () => _listeners.OfType<T> ().ToArray ();
 
@@ -154,14 +163,19 @@ namespace YandexMapKit
 
         static YMKPoint Point (double y, double x) => new YMKPoint (Math.Atan (Math.Sinh (Math.PI * (1 - 2 * y))) * 180 / Math.PI, x * 360 - 180);
 
-        // Centres the box, its corners in either order, at the largest zoom at which it fits the view.
+        // Centres the box at the largest zoom at which it fits the view. The box runs north from its
+        // south-west corner to its north-east one, and east, across the antimeridian if need be.
         public YMKCameraPosition CameraPositionWithBoundingBox (YMKBoundingBox box)
         {
             double x1 = X (box.SouthWest.Longitude), x2 = X (box.NorthEast.Longitude);
             double y1 = Y (box.SouthWest.Latitude), y2 = Y (box.NorthEast.Latitude);
-            var fit = Math.Min (view.Bounds.Width / Math.Abs (x2 - x1), view.Bounds.Height / Math.Abs (y2 - y1));
+            if (y2 > y1) {
+                throw new ArgumentException ("The box's south-west corner is north of its north-east one.");
+            }
+            var width = x2 < x1 ? x2 + 1 - x1 : x2 - x1;
+            var fit = Math.Min (view.Bounds.Width / width, view.Bounds.Height / (y1 - y2));
             var zoom = Math.Min (Math.Log2 (fit) - 9, MaxZoom);
-            return new YMKCameraPosition (Point ((y1 + y2) / 2, (x1 + x2) / 2), (float)zoom, 0, 0);
+            return new YMKCameraPosition (Point ((y1 + y2) / 2, (x1 + width / 2) % 1), (float)zoom, 0, 0);
         }
 
         // The view's rectangle around the camera target at the camera zoom.
@@ -175,12 +189,9 @@ namespace YandexMapKit
             }
         }
 
-        // The user's part, played by the host: a tap, a long tap, a tap on an object (handled or not).
+        // The user's part, played by the host: a tap, a long tap.
         public void Tap (YMKPoint point) => Array.ForEach (Listeners<YMKMapInputListener> (), listener => listener.OnMapTapWithMap (this, point));
 
         public void LongTap (YMKPoint point) => Array.ForEach (Listeners<YMKMapInputListener> (), listener => listener.OnMapLongTapWithMap (this, point));
-
-        public bool TapObject (object geoObject) =>
-            Listeners<YMKLayersGeoObjectTapListener> ().Any (listener => listener.OnObjectTapWithEvent (new YMKGeoObjectTapEvent (geoObject)));
     }
 }

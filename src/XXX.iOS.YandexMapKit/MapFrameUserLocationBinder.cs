@@ -18,6 +18,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
             if (_subscribed) {
                 Service<ILocationService>.GetInstance ().LocationChanged -= OnLocationChanged;
             }
+            _subscribed = false;
             base.Unbind ();
         }
 

@@ -19,6 +19,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
         Dictionary<object, YMKPlacemarkMapObject> _mapObjects;
         Dictionary<YMKPlacemarkMapObject, UIView> _mapObjectViews = new Dictionary<YMKPlacemarkMapObject, UIView>();
         IMapFrameToYMkMapViewAdapter _adapter;
+        INotifyCollectionChanged _dataSource;
 
         bool _refreshSheduled; 
 
@@ -33,8 +34,9 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
             _adapter = Frame.As<IMapFrameToYMkMapViewAdapter> () ?? new DefaulMapFrameToYMKMapViewAdapter();
             Frame.HeightToWidthAspect = View.Frame.Height / View.Frame.Width;
 
-            if (Frame.DataSource is INotifyCollectionChanged) {
-                (Frame.DataSource as INotifyCollectionChanged).CollectionChanged += OnFrameItemsCollectionChanged;
+            _dataSource = Frame.DataSource as INotifyCollectionChanged;
+            if (_dataSource != null) {
+                _dataSource.CollectionChanged += OnFrameItemsCollectionChanged;
             }
 
             UpdateCenter (false);
@@ -43,7 +45,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
 
             Map.AddCameraListenerWithCameraListener(_cameraListener = new CameraListener (this));
             Map.AddInputListenerWithInputListener(_inputListener = new InputListener (this));
-            Map.AddTapListenerWithTapListener(_tapListener = new TapListener (this));
+            Map.MapObjects.AddTapListenerWithTapListener(_tapListener = new TapListener (this));
 
             (Frame as INotifyPropertyChanged).PropertyChanged += OnFramePropertyChanged;
         }
@@ -52,12 +54,12 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
         {
             Map.RemoveCameraListenerWithCameraListener (_cameraListener);
             Map.RemoveInputListenerWithInputListener (_inputListener);
-            Map.RemoveTapListenerWithTapListener (_tapListener);
+            Map.MapObjects.RemoveTapListenerWithTapListener (_tapListener);
 
             (Frame as INotifyPropertyChanged).PropertyChanged -= OnFramePropertyChanged;
 
-            if (Frame.DataSource is INotifyCollectionChanged) {
-                (Frame.DataSource as INotifyCollectionChanged).CollectionChanged -= OnFrameItemsCollectionChanged;
+            if (_dataSource != null) {
+                _dataSource.CollectionChanged -= OnFrameItemsCollectionChanged;
             }
 
             if (_mapObjects != null) {
@@ -96,6 +98,13 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
                     UpdateZoomLevel (true);
                     break;
                 case "DataSource":
+                    if (_dataSource != null) {
+                        _dataSource.CollectionChanged -= OnFrameItemsCollectionChanged;
+                    }
+                    _dataSource = Frame.DataSource as INotifyCollectionChanged;
+                    if (_dataSource != null) {
+                        _dataSource.CollectionChanged += OnFrameItemsCollectionChanged;
+                    }
                     UpdateMapItems ();
                     break;
                 case "ViewPort":
@@ -152,7 +161,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
         public void UpdateZoomLevel(bool animated)
         {
             var zoomLevel = (int)(((double)Frame.ZoomLevel / Map.MaxZoom) * Map.MaxZoom);
-            View.SetRegion (Frame.Center, zoomLevel, animated);
+            View.SetRegion (Frame.Center.Undefined ? Map.CameraPosition.Target.ConvertLocation () : Frame.Center, zoomLevel, animated);
         }
 
         public void UpdateViewPort()
@@ -273,7 +282,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
             }
         }
 
-        class TapListener : YMKLayersGeoObjectTapListener
+        class TapListener : YMKMapObjectTapListener
         {
             readonly MapFrameWithYMKMapViewBinder _contr;
 
@@ -282,9 +291,9 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
                 _contr = contr;
             }
 
-            public override bool OnObjectTapWithEvent (YMKGeoObjectTapEvent @event)
+            public override bool OnMapObjectTapWithMapObject (YMKMapObject mapObject, YMKPoint point)
             {
-                var boundFrame = FrameBinder.GetBindedFrame (@event.GeoObject);
+                var boundFrame = FrameBinder.GetBindedFrame (mapObject);
                 if (boundFrame == null) {
                     return false;
                 }

@@ -59,8 +59,8 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
             var longSouthWest = PixelSpaceXToLongitude(lx);
             var longNorthEast = PixelSpaceXToLongitude(lx + hp);
 
-            var latSouthWest = PixelSpaceYToLatitude(ly);
-            var latNorthEast = PixelSpaceYToLatitude(ly + vp);
+            var latSouthWest = PixelSpaceYToLatitude(ly + vp);
+            var latNorthEast = PixelSpaceYToLatitude(ly);
 
             var ptSouthWest = YMKPoint.PointWithLatitude(latSouthWest, longSouthWest);
             var ptNorthEast = YMKPoint.PointWithLatitude(latNorthEast, longNorthEast);
@@ -79,7 +79,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
             var ptNorthEast = YMKPoint.PointWithLatitude (topLeftLocation.Latitude, bottomRightLocation.Longitude);
             var ptSouthWest = YMKPoint.PointWithLatitude (bottomRightLocation.Latitude, topLeftLocation.Longitude);
 
-            YMKBoundingBox box = YMKBoundingBox.BoundingBoxWithSouthWest (ptNorthEast, ptSouthWest);
+            YMKBoundingBox box = YMKBoundingBox.BoundingBoxWithSouthWest (ptSouthWest, ptNorthEast);
 
             YMKCameraPosition position = map.CameraPositionWithBoundingBox (box);
 

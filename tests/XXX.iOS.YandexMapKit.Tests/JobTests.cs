@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Threading;
 using CoreGraphics;
 using SolmeTix.Bind;
@@ -35,6 +36,9 @@ namespace SolmeTix.Maps.iOS.YandexMapKit.Tests
             var camera = Map.CameraPosition;
             Frame.Center = Location.Unknown;
             Assert.Same (camera, Map.CameraPosition);
+            Frame.ZoomLevel = 14;
+            AssertNear (55.75, 37.62, Map.CameraPosition.Target);
+            Assert.Equal (14, Map.CameraPosition.Zoom, 1e-3);
         }
     }
 
@@ -106,6 +110,12 @@ namespace SolmeTix.Maps.iOS.YandexMapKit.Tests
 
             Frame.DataSource = null;
             Assert.Empty (Map.MapObjects.Placemarks);
+
+            var pins = new ObservableCollection<object> ();
+            Frame.DataSource = pins;
+            pins.Add (Pin);
+            Assert.True (SpinWait.SpinUntil (() => Timer.Main.Pending == 0, 2000));
+            Assert.Single (Map.MapObjects.Placemarks);
         }
 
         [Fact]
@@ -140,13 +150,14 @@ namespace SolmeTix.Maps.iOS.YandexMapKit.Tests
 
             Map.Tap (YMKPoint.PointWithLatitude (1, 2));
             Map.LongTap (YMKPoint.PointWithLatitude (3, 4));
-            Assert.True (Map.TapObject (Map.MapObjects.Placemarks [0]));
+            var placemark = Map.MapObjects.Placemarks [0];
+            Assert.True (Map.MapObjects.Tap (placemark, placemark.Geometry));
             Assert.Equal (new Location (1, 2), clicked);
             Assert.Equal (new Location (3, 4), longClicked);
             Assert.Same (Pin, pinClicked);
 
             pinClicked = null;
-            Assert.False (Map.TapObject (new object ()));
+            Assert.False (Map.MapObjects.Tap (new YMKPlacemarkMapObject (), placemark.Geometry));
             Assert.Null (pinClicked);
         }
     }
