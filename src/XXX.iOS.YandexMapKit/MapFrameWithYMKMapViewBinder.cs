@@ -34,10 +34,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
             _adapter = Frame.As<IMapFrameToYMkMapViewAdapter> () ?? new DefaulMapFrameToYMKMapViewAdapter();
             Frame.HeightToWidthAspect = View.Frame.Height / View.Frame.Width;
 
-            _dataSource = Frame.DataSource as INotifyCollectionChanged;
-            if (_dataSource != null) {
-                _dataSource.CollectionChanged += OnFrameItemsCollectionChanged;
-            }
+            FollowDataSource ();
 
             UpdateCenter (false);
             UpdateZoomLevel(false);
@@ -72,6 +69,18 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
             base.Unbind ();
         }
 
+        // Moves the collection handler from the collection it is on to the frame's current DataSource.
+        void FollowDataSource ()
+        {
+            if (_dataSource != null) {
+                _dataSource.CollectionChanged -= OnFrameItemsCollectionChanged;
+            }
+            _dataSource = Frame.DataSource as INotifyCollectionChanged;
+            if (_dataSource != null) {
+                _dataSource.CollectionChanged += OnFrameItemsCollectionChanged;
+            }
+        }
+
         void OnFrameItemsCollectionChanged (object sender, NotifyCollectionChangedEventArgs args)
         {
             if (_refreshSheduled) {
@@ -98,13 +107,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
                     UpdateZoomLevel (true);
                     break;
                 case "DataSource":
-                    if (_dataSource != null) {
-                        _dataSource.CollectionChanged -= OnFrameItemsCollectionChanged;
-                    }
-                    _dataSource = Frame.DataSource as INotifyCollectionChanged;
-                    if (_dataSource != null) {
-                        _dataSource.CollectionChanged += OnFrameItemsCollectionChanged;
-                    }
+                    FollowDataSource ();
                     UpdateMapItems ();
                     break;
                 case "ViewPort":
