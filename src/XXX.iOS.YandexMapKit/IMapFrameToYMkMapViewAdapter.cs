@@ -13,7 +13,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
     {
         public UIView GetOrCreateAnnotationView (object item, string style, YMKMapView mapView)
         {
-            return (UIView)(object)Service<IViewFactory>.GetInstance ().CreateView (style, "annotation");
+            return (UIView)Service<IViewFactory>.GetInstance ().CreateView (style, "annotation");
         }
     }
 }
