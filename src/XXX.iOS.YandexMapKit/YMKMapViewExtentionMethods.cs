@@ -47,8 +47,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit
             double xp = LongitudeToPixelSpaceX(centerCoordinate.Longitude);
             double yp = LatitudeToPixelSpaceY(centerCoordinate.Latitude);
 
-            var r = 20 - zoomLevel;
-            var zp = Math.Pow(2, r);
+            var zp = Math.Pow(2, 20 - zoomLevel);
 
             var hp = mapSizeInPixels.Width * zp;
             var vp = mapSizeInPixels.Height * zp;
