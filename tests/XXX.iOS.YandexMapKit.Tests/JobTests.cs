@@ -9,7 +9,7 @@ using YandexMapKit;
 
 namespace SolmeTix.Maps.iOS.YandexMapKit.Tests
 {
-    // J2: the frame moves the map.
+    // The frame moves the map.
     public class FrameMovesMapTests : Host
     {
         [Fact]
@@ -42,7 +42,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit.Tests
         }
     }
 
-    // J3: the map moves the frame.
+    // The map moves the frame.
     public class MapMovesFrameTests : Host
     {
         [Fact]
@@ -61,7 +61,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit.Tests
         }
     }
 
-    // J4 and J5: pins.
+    // Pins and their location.
     public class PinTests : Host
     {
         class RecordingFactory : IViewFactory
@@ -136,7 +136,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit.Tests
         }
     }
 
-    // J6: map input.
+    // Map input.
     public class MapInputTests : Host
     {
         [Fact]
@@ -162,7 +162,7 @@ namespace SolmeTix.Maps.iOS.YandexMapKit.Tests
         }
     }
 
-    // J7: user location.
+    // User location.
     public class UserLocationTests : Host
     {
         [Fact]

@@ -5,7 +5,7 @@ using YandexMapKit;
 
 namespace SolmeTix.Maps.iOS.YandexMapKit.Tests
 {
-    // J1: the module's registration makes FrameBinder start its three binders, and Unbind stops them.
+    // The module's registration makes FrameBinder start its three binders, and Unbind stops them.
     public class LoadModuleTests : Host
     {
         [Fact]
